@@ -96,6 +96,7 @@ public class PlayerVehicle : MonoBehaviour
 
         soundTimer = LOOP_SOUND_TIME;
         playingSound = false;
+        audioSource = GetComponent<AudioSource>();
 
         Camera.mainCamera.GetComponent<SmoothFollow>().offset.y = startCameraHeight;
         Camera.mainCamera.GetComponent<SmoothFollow>().offset.z = idealCameraDistance;
@@ -210,8 +211,8 @@ public class PlayerVehicle : MonoBehaviour
                 FrontLeftWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * leftTurnPower;
                 FrontRightWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * rightTurnPower;
 
-                BackLeftWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * leftTurnPower * 0.5f;
-                BackRightWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * rightTurnPower * 0.5f;
+                BackLeftWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * leftTurnPower2 * 0.5f;
+                BackRightWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * rightTurnPower2 * 0.5f;
 
             }
             else
@@ -219,8 +220,8 @@ public class PlayerVehicle : MonoBehaviour
                 FrontLeftWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * leftTurnPower * 0.5f;
                 FrontRightWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rightTurnPower * 0.5f;
 
-                BackLeftWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * leftTurnPower * 0.5f;
-                BackRightWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rightTurnPower * 0.5f;
+                BackLeftWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * leftTurnPower2 * 0.5f;
+                BackRightWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rightTurnPower2 * 0.5f;
 
             }
 
@@ -317,7 +318,7 @@ public class PlayerVehicle : MonoBehaviour
                         saveRot = this.transform.rotation;
                     }
 
-                    if(FrontRightWheel.isGrounded || FrontLeftWheel.isGrounded || BackLeftWheel.isGrounded || BackRightWheel.isGrounded)
+                    if(!FrontRightWheel.isGrounded || !FrontLeftWheel.isGrounded || !BackLeftWheel.isGrounded || !BackRightWheel.isGrounded)
                     {
                         lastAirTime = Time.time;
                     }
