@@ -64,7 +64,7 @@ public class PlayerVehicle : MonoBehaviour
     int soundGear = 0;
     float brakePower = 0;
 
-    private bool bakePressed = false;
+    private bool brakePressed = false;
 
     private Vehicle vehicle;
 
@@ -466,7 +466,7 @@ public class PlayerVehicle : MonoBehaviour
             }
         }
 
-        if (bakePressed)
+        if (brakePressed)
             Brake();
     }
     void ShiftGears()
@@ -510,7 +510,7 @@ public class PlayerVehicle : MonoBehaviour
         SoundManager.Instance.PlaySound("brakes", gameObject);
         SoundManager.Instance.StopLoopedSound();
         playingSound = false;
-        bakePressed = true;
+        brakePressed = true;
     }
     private void Brake()
     {
@@ -585,7 +585,7 @@ public class PlayerVehicle : MonoBehaviour
         BackRightWheel.brakeTorque = DEFAULT_BRAKE_TORQUE;
         brakePower = 0;
 
-        bakePressed = false;
+        brakePressed = false;
     }
 
     public float GetRPM()
