@@ -106,9 +106,9 @@ public class PlayerVehicle : MonoBehaviour
 
         Camera.main.GetComponent<SmoothFollow>().target = vehicle.cameraTarget.transform;
 
-        Vector3 temp = Camera.mainCamera.transform.position;
-        temp.y = startCameraHeight;
-        Camera.mainCamera.transform.position = temp;
+        Vector3 cameraPosition = Camera.mainCamera.transform.position;
+        cameraPosition.y = startCameraHeight;
+        Camera.mainCamera.transform.position = cameraPosition;
 
         Camera.mainCamera.transform.LookAt(transform);
 
@@ -206,13 +206,13 @@ public class PlayerVehicle : MonoBehaviour
 
             if (FrontLeftWheel.rpm >= 0)
             {
-                float sim = Mathf.Clamp(1 - Mathf.Clamp01(Mathf.Abs(FrontLeftWheel.rpm) / 800), 0.05f, 1f);
+                float rpmSteerFactor = Mathf.Clamp(1 - Mathf.Clamp01(Mathf.Abs(FrontLeftWheel.rpm) / 800), 0.05f, 1f);
 
-                FrontLeftWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * leftTurnPower;
-                FrontRightWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * rightTurnPower;
+                FrontLeftWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rpmSteerFactor * leftTurnPower;
+                FrontRightWheel.steerAngle = -STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rpmSteerFactor * rightTurnPower;
 
-                BackLeftWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * leftTurnPower2 * 0.5f;
-                BackRightWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * sim * rightTurnPower2 * 0.5f;
+                BackLeftWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rpmSteerFactor * leftTurnPower2 * 0.5f;
+                BackRightWheel.steerAngle = STEER_ADJUSTMENT_FACTOR * Singleton<GameManager>.Instance.steer * rpmSteerFactor * rightTurnPower2 * 0.5f;
 
             }
             else
