@@ -3,7 +3,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of the car and its camera, in the example's scene; the test does Unity's part
+// Tests of what the car and its camera do, in the example's scene; the test does Unity's part
 // (frames, Time, wheel rpm, velocity).
 public class PlayerVehicleTests
 {
